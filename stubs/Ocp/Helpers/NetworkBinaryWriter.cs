@@ -17,11 +17,17 @@ namespace Ixdalin.Omneo.Helpers
         {
         }
 
+        /// <summary>
+        /// Writes the value in network (big-endian) order
+        /// </summary>
         public override void Write(ushort value)
         {
             base.Write(BinaryPrimitives.ReverseEndianness(value));
         }
 
+        /// <summary>
+        /// Writes the value in network (big-endian) order
+        /// </summary>
         public override void Write(uint value)
         {
             base.Write(BinaryPrimitives.ReverseEndianness(value));
