@@ -48,9 +48,9 @@ namespace Ixdalin.Omneo.FirmwareUploadTool.Upload.MCU2
             /* Use asynchronous send and wait for response*/
             OcpMethodID methodID = new OcpMethodID(MCU2FIRMWAREMANAGER_CLASSID, MCU2FIRMWAREMANAGER_ADDMCU2IMAGEDATA_METHODID);
 
-            OcpStatus command = SendCommandWithResponse(methodID, dataToSend, out dataReceived);
+            OcpStatus status = SendCommandWithResponse(methodID, dataToSend, out dataReceived);
 
-            if (OcpStatus.STATUS_SUCCESS == command)
+            if (OcpStatus.STATUS_SUCCESS == status)
             {
                 return true;
             }
@@ -75,7 +75,7 @@ namespace Ixdalin.Omneo.FirmwareUploadTool.Upload.MCU2
             return command;
         }
 
-        public bool EndMCU2ImageData()
+        public bool EndMCU2ImageUpdate()
         {
             OcpMethodID methodID = new OcpMethodID(MCU2FIRMWAREMANAGER_CLASSID, MCU2FIRMWAREMANAGER_ENDMCU2IMAGEUPDATE_METHODID);
             byte[] dataToSend = new Byte[1];
@@ -97,9 +97,9 @@ namespace Ixdalin.Omneo.FirmwareUploadTool.Upload.MCU2
             NetworkBinaryWriter writer = new NetworkBinaryWriter(dataToSend);
             writer.Write((byte)0);
 
-            OcpStatus command = SendCommandWithResponse(methodID, dataToSend, out dataReceived);
+            OcpStatus status = SendCommandWithResponse(methodID, dataToSend, out dataReceived);
 
-            if (OcpStatus.STATUS_SUCCESS == command)
+            if (OcpStatus.STATUS_SUCCESS == status)
             {
                 retVal = (OcpMCU2FirmwareManagerState)dataReceived[1];
             }
@@ -421,7 +421,7 @@ namespace Ixdalin.Omneo.FirmwareUploadTool.Upload.MCU2
                         break;
 
                     case UploadState.WaitForStateOperational:
-                        WaitforOperational();
+                        WaitForOperational();
                         break;
 
                     case UploadState.WaitForStatusReceived:
@@ -609,12 +609,12 @@ namespace Ixdalin.Omneo.FirmwareUploadTool.Upload.MCU2
                     m_bytesToSend = MAX_NUMBER_OF_BYTES_PER_PACKET;
                 }
 
-                byte[] m_buffer = new byte[m_bytesToSend];
+                byte[] buffer = new byte[m_bytesToSend];
 
-                Array.Copy(m_data, m_bytesSent, m_buffer, 0, m_bytesToSend);
+                Array.Copy(m_data, m_bytesSent, buffer, 0, m_bytesToSend);
 
                 m_packetNumber++;
-                bool result = m_firmwareManagerProxy.AddMCU2ImageData(m_packetNumber, m_buffer);
+                bool result = m_firmwareManagerProxy.AddMCU2ImageData(m_packetNumber, buffer);
                 if (!result)
                 {
                     m_bFailed = true;
@@ -656,10 +656,10 @@ namespace Ixdalin.Omneo.FirmwareUploadTool.Upload.MCU2
             if (OcpCommandHandlerController.Instance.IsSessionIDValid(m_sessionID) &&
                 span.TotalMilliseconds <= WAIT_RECEIVED_TIME_OUT)
             {
-                MCU2FirmwareManagerProxy.OcpMCU2FirmwareManagerState ocpDriveImageManagerState;
-                ocpDriveImageManagerState=m_firmwareManagerProxy.GetState();
+                MCU2FirmwareManagerProxy.OcpMCU2FirmwareManagerState ocpFirmwareImageManagerState;
+                ocpFirmwareImageManagerState=m_firmwareManagerProxy.GetState();
                 
-                if (MCU2FirmwareManagerProxy.OcpMCU2FirmwareManagerState.STATUS_RECEIVED == ocpDriveImageManagerState)
+                if (MCU2FirmwareManagerProxy.OcpMCU2FirmwareManagerState.STATUS_RECEIVED == ocpFirmwareImageManagerState)
                 {
                     m_bytesSent += (int)m_bytesToSend;
                     NotifyUploadProgress(((double)m_bytesSent * 100) * DATA_TRANSPORT_PROGRESS_PART / (double)m_data.Length);
@@ -703,7 +703,7 @@ namespace Ixdalin.Omneo.FirmwareUploadTool.Upload.MCU2
 
         }
 
-        private void WaitforOperational()
+        private void WaitForOperational()
         {
             DateTime currentTime = DateTime.Now;
 
@@ -718,8 +718,8 @@ namespace Ixdalin.Omneo.FirmwareUploadTool.Upload.MCU2
                 if (SessionID.INVALID != m_sessionID)
                 {
                     m_firmwareManagerProxy = new MCU2FirmwareManagerProxy(m_sessionID);
-                    MCU2FirmwareManagerProxy.OcpMCU2FirmwareManagerState ocpDriveImageManagerState = m_firmwareManagerProxy.GetState();
-                    if (MCU2FirmwareManagerProxy.OcpMCU2FirmwareManagerState.STATUS_OPERATIONAL == ocpDriveImageManagerState)
+                    MCU2FirmwareManagerProxy.OcpMCU2FirmwareManagerState ocpFirmwareImageManagerState = m_firmwareManagerProxy.GetState();
+                    if (MCU2FirmwareManagerProxy.OcpMCU2FirmwareManagerState.STATUS_OPERATIONAL == ocpFirmwareImageManagerState)
                     {
                         m_uploadState = UploadState.Ending;
                     }
@@ -743,7 +743,7 @@ namespace Ixdalin.Omneo.FirmwareUploadTool.Upload.MCU2
             // Send end command
             if (null != m_firmwareManagerProxy)
             {
-                m_firmwareManagerProxy.EndMCU2ImageData();
+                m_firmwareManagerProxy.EndMCU2ImageUpdate();
                 m_firmwareManagerProxy.Dispose();
                 m_firmwareManagerProxy = null;
             }
