@@ -30,9 +30,7 @@ namespace Ixdalin.Omneo.FirmwareUploadTool.Upload.MCU2
             OcpMethodID methodID = new OcpMethodID(MCU2FIRMWAREMANAGER_CLASSID, MCU2FIRMWAREMANAGER_BEGINMCU2IMAGEUPDATE_METHODID);
             byte[] dataReceived = null;
 
-            OcpStatus command = SendCommandWithResponse(methodID, dataToSend, out dataReceived);
-
-            return command;
+            return SendCommandWithResponse(methodID, dataToSend, out dataReceived);
         }
 
         public bool AddMCU2ImageData(uint id, byte[] data)
@@ -70,9 +68,7 @@ namespace Ixdalin.Omneo.FirmwareUploadTool.Upload.MCU2
             OcpMethodID methodID = new OcpMethodID(MCU2FIRMWAREMANAGER_CLASSID, MCU2FIRMWAREMANAGER_VERIFYMCU2IMAGE_METHODID);
             byte[] dataReceived = null;
 
-            OcpStatus command = SendCommandWithResponse(methodID, dataToSend, out dataReceived);
-
-            return command;
+            return SendCommandWithResponse(methodID, dataToSend, out dataReceived);
         }
 
         public bool EndMCU2ImageUpdate()
@@ -572,8 +568,7 @@ namespace Ixdalin.Omneo.FirmwareUploadTool.Upload.MCU2
             if (OcpCommandHandlerController.Instance.IsSessionIDValid(m_sessionID) &&
                 span.TotalMilliseconds <= WAIT_UPDATING_TIME_OUT)
             {
-                MCU2FirmwareManagerProxy.OcpMCU2FirmwareManagerState ocpFirmwareImageManagerState;
-                ocpFirmwareImageManagerState=m_firmwareManagerProxy.GetState();
+                MCU2FirmwareManagerProxy.OcpMCU2FirmwareManagerState ocpFirmwareImageManagerState = m_firmwareManagerProxy.GetState();
 
                 if (MCU2FirmwareManagerProxy.OcpMCU2FirmwareManagerState.STATUS_UPDATING == ocpFirmwareImageManagerState)
                 {
@@ -598,8 +593,6 @@ namespace Ixdalin.Omneo.FirmwareUploadTool.Upload.MCU2
 
         private void SendData()
         {
-            DateTime currentTime = DateTime.Now;
-
             if (OcpCommandHandlerController.Instance.IsSessionIDValid(m_sessionID))
             {
                 m_bytesToSend = (UInt32)(m_data.Length - m_bytesSent);
@@ -656,13 +649,12 @@ namespace Ixdalin.Omneo.FirmwareUploadTool.Upload.MCU2
             if (OcpCommandHandlerController.Instance.IsSessionIDValid(m_sessionID) &&
                 span.TotalMilliseconds <= WAIT_RECEIVED_TIME_OUT)
             {
-                MCU2FirmwareManagerProxy.OcpMCU2FirmwareManagerState ocpFirmwareImageManagerState;
-                ocpFirmwareImageManagerState=m_firmwareManagerProxy.GetState();
+                MCU2FirmwareManagerProxy.OcpMCU2FirmwareManagerState ocpFirmwareImageManagerState = m_firmwareManagerProxy.GetState();
                 
                 if (MCU2FirmwareManagerProxy.OcpMCU2FirmwareManagerState.STATUS_RECEIVED == ocpFirmwareImageManagerState)
                 {
                     m_bytesSent += (int)m_bytesToSend;
-                    NotifyUploadProgress(((double)m_bytesSent * 100) * DATA_TRANSPORT_PROGRESS_PART / (double)m_data.Length);
+                    NotifyUploadProgress(((double)m_bytesSent * 100) * DATA_TRANSPORT_PROGRESS_PART / m_data.Length);
                     if (m_bytesSent == m_data.Length)
                     {
                         m_uploadState = UploadState.VerifyingData;
